@@ -13,7 +13,8 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
+using H.NotifyIcon.Core;
 
 
 using Microsoft.Win32;
@@ -111,6 +112,7 @@ namespace VehiclesDbUpdateClientApp
             InitializeComponent();
 
             taskbarIcon = (TaskbarIcon)System.Windows.Application.Current.Resources["DrarotecNotifyIcon"];
+            taskbarIcon.ForceCreate(enablesEfficiencyMode: false);
             taskbarIcon.TrayBalloonTipClicked += new RoutedEventHandler(notifyIcon_BalloonTipClicked);
             taskbarIcon.TrayBalloonTipClosed += new RoutedEventHandler(notifyIcon_BalloonTipClosed);
 
@@ -118,7 +120,7 @@ namespace VehiclesDbUpdateClientApp
 
             // The scheduler is started here and stopped in Application_Exit, so scheduled jobs run
             // only while the tray app is alive.
-            scheduler = StdSchedulerFactory.GetDefaultScheduler();
+            scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
             scheduler.Start();
 
             String scheduleType = ConfigurationManager.AppSettings["updateInstallationScheduleType"];
@@ -207,7 +209,7 @@ namespace VehiclesDbUpdateClientApp
                 logger.ReportMessage(String.Format("{0} Aggiornamento parti Terminato", DateTime.Now));
                 // The balloon appears only when at least one parts update was actually installed.
                 if (service.installedPartsUpdates.Count > 0)
-                    taskbarIcon.ShowBalloonTip("DRAROTEC", "Sono stati installati nuovi aggiornamenti di Banca Dati Veicoli", BalloonIcon.Info);
+                    taskbarIcon.ShowNotification("DRAROTEC", "Sono stati installati nuovi aggiornamenti di Banca Dati Veicoli", NotificationIcon.Info);
             }
             catch (Exception ex)
             {
@@ -229,12 +231,12 @@ namespace VehiclesDbUpdateClientApp
                 service.Update();
                 logger.ReportMessage(String.Format("{0} DoDatabaseUpdate(): Aggiornamento database Terminato", DateTime.Now));
                 if (service.installedDatabaseUpdates.Count > 0)
-                    taskbarIcon.ShowBalloonTip("DRAROTEC", "Sono stati installati nuovi aggiornamenti di Banca Dati Veicoli", BalloonIcon.Info);
+                    taskbarIcon.ShowNotification("DRAROTEC", "Sono stati installati nuovi aggiornamenti di Banca Dati Veicoli", NotificationIcon.Info);
             }
             catch (Exception ex)
             {
                 logger.ReportException(ex);
-                taskbarIcon.ShowBalloonTip("DRAROTEC", "Si sono verificati dei problemi durante l'installazione di nuovi aggiornamenti di Banca Dati Veicoli. Consultare il file di log per avere maggiorni informazioni", BalloonIcon.Info);
+                taskbarIcon.ShowNotification("DRAROTEC", "Si sono verificati dei problemi durante l'installazione di nuovi aggiornamenti di Banca Dati Veicoli. Consultare il file di log per avere maggiorni informazioni", NotificationIcon.Info);
             }
             // Cleared at the end, whether the update succeeded or failed, so later requests can
             // start.
@@ -258,14 +260,14 @@ namespace VehiclesDbUpdateClientApp
                     // balloonTipId 1 marks the balloon that announces downloaded updates. A click
                     // or close resets it to 0.
                     balloonTipId = 1;
-                    taskbarIcon.ShowBalloonTip("DRAROTEC", "Sono stati scaricati nuovi aggiornamenti di Banca Dati Veicoli e sono pronti per essere installati. clicca per installare o pianificare l'installazione.", BalloonIcon.Info);
+                    taskbarIcon.ShowNotification("DRAROTEC", "Sono stati scaricati nuovi aggiornamenti di Banca Dati Veicoli e sono pronti per essere installati. clicca per installare o pianificare l'installazione.", NotificationIcon.Info);
 
                 }
             }
             catch (Exception ex)
             {
                 logger.ReportException(ex, "DoDownloadDatabaseUpdates");
-                taskbarIcon.ShowBalloonTip("DRAROTEC", "Si sono verificati dei problemi durante lo scarico di nuovi aggiornamenti di Banca Dati Veicoli. Consultare il file di log per avere maggiorni informazioni", BalloonIcon.Info);
+                taskbarIcon.ShowNotification("DRAROTEC", "Si sono verificati dei problemi durante lo scarico di nuovi aggiornamenti di Banca Dati Veicoli. Consultare il file di log per avere maggiorni informazioni", NotificationIcon.Info);
             }
             // Clearing the flag here re-enables the next timed download.
             DownloadThread = null;
@@ -313,13 +315,13 @@ namespace VehiclesDbUpdateClientApp
                 if (service.downloadedUpdates.Count > 0 || service.installedDatabaseUpdates.Count > 0)
                 {
                     balloonTipId = 1;
-                    taskbarIcon.ShowBalloonTip("DRAROTEC", stbmsg.ToString(), BalloonIcon.Info);
+                    taskbarIcon.ShowNotification("DRAROTEC", stbmsg.ToString(), NotificationIcon.Info);
                 }
             }
             catch (Exception ex)
             {
                 logger.ReportException(ex, "DoDownloadAndInstallUpdates");
-                taskbarIcon.ShowBalloonTip("DRAROTEC", "Si sono verificati dei problemi durante l'installazione di nuovi aggiornamenti di Banca Dati Veicoli. Consultare il file di log per avere maggiorni informazioni", BalloonIcon.Info);
+                taskbarIcon.ShowNotification("DRAROTEC", "Si sono verificati dei problemi durante l'installazione di nuovi aggiornamenti di Banca Dati Veicoli. Consultare il file di log per avere maggiorni informazioni", NotificationIcon.Info);
             }
             // Both busy flags are cleared together. This also happens after a failure, because the
             // catch above swallows the exception.
@@ -384,7 +386,7 @@ namespace VehiclesDbUpdateClientApp
                 service.log = logger;
                 if (service.ExistDatabaseUpdates())
                 {
-                    taskbarIcon.ShowBalloonTip("DRAROTEC", "Sono disponibili nuovi aggiornamenti di Banca Dati Veicoli.", BalloonIcon.Info);
+                    taskbarIcon.ShowNotification("DRAROTEC", "Sono disponibili nuovi aggiornamenti di Banca Dati Veicoli.", NotificationIcon.Info);
                 }
                 logger.ReportMessage(String.Format("{0} DoCheckUpdates Terminato", DateTime.Now));
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using Quartz;
 
@@ -14,13 +15,14 @@ namespace VehiclesDbUpdateClientApp {
         /// the Trigger's).
         /// </summary>
         /// <param name="context"/>
-        public void Execute(IJobExecutionContext context) {
+        public Task Execute(IJobExecutionContext context) {
             var log = new Log();
             log.ReportMessage(string.Format("{0} UpdateDataBaseJob::Execute Iniziato Job aggiornamento database", DateTime.Now));
             var app = (App)Application.Current;
             // Runs the update and then moves the stored next run time forward.
             app.ExecuteUpdateThread();
             app.UpdateNextRun();
+            return Task.CompletedTask;
         }
         #endregion
     }

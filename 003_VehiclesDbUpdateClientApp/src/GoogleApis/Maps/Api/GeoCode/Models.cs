@@ -56,6 +56,17 @@ namespace GoogleApis.Maps.Api.GeoCode {
         public Southwest2 southwest { get; set; }
     }
 
+    public class Geometry {
+        public Location location { get; set; }
+    }
+
+    /// <summary>
+    /// One match of the query; geocode reads its geometry.
+    /// </summary>
+    public class Result {
+        public Geometry geometry { get; set; }
+    }
+
     /// <summary>
     /// Top-level deserialized reply; status carries the service outcome and results may be empty.
     /// </summary>
