@@ -136,6 +136,7 @@ namespace DRAROTEC.BancaDati.Update.Client
             {
                 lastVehiclesDbUpdateNumber = (int)reader[0];
             }
+            reader.Close();
             return lastVehiclesDbUpdateNumber;
         }
 
@@ -629,6 +630,7 @@ namespace DRAROTEC.BancaDati.Update.Client
                 {
                     myDatabaseVersion = (int)reader[0];
                 }
+                reader.Close();
             }
             catch (SqlException sqlEx)
             {
