@@ -21,6 +21,7 @@ namespace VehiclesDbUpdateClientApp {
       var log = new Log();
       try {
         var dbUpdateClient = new VehiclesDbUpdateClient();
+        dbUpdateClient.log = log;
         dbUpdateClient.UpdateParts();
       } catch (Exception ex) {
         log.ReportException(ex, "DoCheckUpdates");
