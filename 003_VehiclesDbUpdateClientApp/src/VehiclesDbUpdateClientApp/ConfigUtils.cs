@@ -85,7 +85,7 @@ namespace VehiclesDbUpdateClientApp {
         /// Configs the backup.
         /// </summary>
         public static void ConfigBackup() {
-            string configFile = AppDomain.CurrentDomain.BaseDirectory + "VehiclesDbUpdateClientApp.exe.config";
+            string configFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VehiclesDbUpdateClientApp.exe.config");
             string backupConfigFile = configFile + ".bak";
             string backupFolder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config_backups");
             string backupConfigFileCopy = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config_backups", "VehiclesDbUpdateClientApp.exe.config");
