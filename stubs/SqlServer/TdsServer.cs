@@ -127,6 +127,12 @@ namespace SqlServerStandIn
             }
             catch (IOException)
             {
+                // the client went away
+            }
+            catch (Exception ex)
+            {
+                // a request the stand-in does not handle ends the session, not the process
+                Console.Error.WriteLine(ex);
             }
             finally
             {
