@@ -14,33 +14,30 @@ namespace VehiclesDbUpdateClientApp.Tests
 {
     /// <summary>
     /// Starts the stand-ins at the addresses App.config names - the SQL Server stand-in, the update
-    /// web service stand-in and vsftpd - over a fresh folder, and points downloadFolder and
-    /// BancaDatiPath into it.
+    /// web service stand-in and vsftpd - over a fresh test-data folder, where the build points
+    /// downloadFolder and BancaDatiPath.
     /// </summary>
     public sealed class StandIns : IDisposable
     {
         public const string ArchivePassword = "ARCHIVE_PASSWORD_PLACEHOLDER";
 
-        private readonly string root = Path.Combine(Path.GetTempPath(), "vdbu-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "test-data");
         private readonly TdsServer sqlServer;
         private readonly ServiceHost webService;
         private readonly Process ftpServer;
 
         public StandIns()
         {
-            // Mono reads appSettings once, at the first use, and refreshes it no more: the folders
-            // are written into the configuration before anything reads it.
-            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
             string ftpRoot = Path.Combine(root, "ftp");
-            PublishedFolder = Path.Combine(ftpRoot, config.AppSettings.Settings["ftpServerFolder"].Value);
-            DownloadFolder = Path.Combine(root, "download");
-            BancaDatiPath = Path.Combine(root, "bancadati");
+            PublishedFolder = Path.Combine(ftpRoot, ConfigurationManager.AppSettings["ftpServerFolder"]);
+            DownloadFolder = ConfigurationManager.AppSettings["downloadFolder"];
+            BancaDatiPath = ConfigurationManager.AppSettings["BancaDatiPath"];
             WorkFolder = Path.Combine(root, "work");
             string emptyFolder = Path.Combine(root, "empty");
             foreach (string folder in new[] { PublishedFolder, DownloadFolder, BancaDatiPath, WorkFolder, emptyFolder })
                 Directory.CreateDirectory(folder);
-            ConfigUtils.SetAppSetting(config, "downloadFolder", DownloadFolder);
-            ConfigUtils.SetAppSetting(config, "BancaDatiPath", BancaDatiPath);
 
             var sql = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["BancaDati"].ConnectionString);
             sqlServer = new TdsServer(int.Parse(sql.DataSource.Split(',')[1]), Path.Combine(root, "BancaDati.db"),
@@ -125,9 +122,6 @@ namespace VehiclesDbUpdateClientApp.Tests
                 ftpServer.Kill();
             webService.Close();
             sqlServer.Stop();
-            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            ConfigUtils.SetAppSetting(config, "downloadFolder", "");
-            ConfigUtils.SetAppSetting(config, "BancaDatiPath", "");
             Directory.Delete(root, true);
         }
     }
