@@ -64,7 +64,7 @@ namespace VehiclesDbUpdateWebServiceStandIn
                         SizeFull = FileSize(n + ".fup.7z"),
                         Name = entry != null ? entry[1] : null,
                         Description = entry != null && entry.Length > 2 ? entry[2] : null,
-                        Date = entry != null && entry.Length > 3 ? DateTime.Parse(entry[3], CultureInfo.InvariantCulture) : DateTime.MinValue
+                        Date = entry != null && entry.Length > 3 ? DateTime.Parse(entry[3], CultureInfo.InvariantCulture) : (DateTime?)null
                     };
                 })
                 .ToList();

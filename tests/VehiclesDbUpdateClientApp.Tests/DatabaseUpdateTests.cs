@@ -113,6 +113,27 @@ namespace VehiclesDbUpdateClientApp.Tests
         }
 
         [Fact]
+        public void DatabaseWithoutVersionIsLeftAlone()
+        {
+            PublishDatabaseUpdate(2);
+            StandIns.Execute("DROP TABLE [version]");
+            try
+            {
+                VehiclesDbUpdateClient client = NewClient();
+                client.DownloadDatabaseUpdates();
+                client.Update();
+
+                Assert.Empty(client.downloadedUpdates);
+                Assert.Empty(client.installedDatabaseUpdates);
+                Assert.Contains("MyDatabaseVersion() Eccezione", StandIns.LogText());
+            }
+            finally
+            {
+                StandIns.Execute("CREATE TABLE [version] ([version] INT NOT NULL)");
+            }
+        }
+
+        [Fact]
         public void FailingSqlLineIsLoggedWithItsNumberAndThrown()
         {
             PublishDatabaseUpdate(2, "", "UPDATE [version] SET [version] = 2", "UPDATE tabella_inesistente SET x = 1");

@@ -33,7 +33,7 @@ namespace DRAROTEC.BancaDati.Update
         public int Size { get; set; }
 
         [DataMember]
-        public DateTime Date { get; set; }
+        public DateTime? Date { get; set; }
 
         [DataMember]
         public int Type { get; set; }
