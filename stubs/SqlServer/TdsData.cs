@@ -11,7 +11,7 @@ namespace SqlServerStandIn
 {
     internal class TdsReader
     {
-        private static readonly DateTime SqlEpoch = new DateTime(1900, 1, 1);
+        internal static readonly DateTime SqlEpoch = new DateTime(1900, 1, 1);
         private readonly byte[] data;
 
         public TdsReader(byte[] data)
@@ -213,8 +213,6 @@ namespace SqlServerStandIn
     {
         private enum ColumnType { Int, BigInt, SmallInt, TinyInt, Bit, Float, Decimal, DateTime, NVarChar, VarBinary }
 
-        private static readonly DateTime SqlEpoch = new DateTime(1900, 1, 1);
-
         public static long Write(TdsWriter w, SqliteDataReader reader)
         {
             var rows = new List<object[]>();
@@ -296,7 +294,7 @@ namespace SqlServerStandIn
                 case ColumnType.Decimal: w.Byte(0x6A); w.Byte(17); w.Byte(38); w.Byte(scale); break;
                 case ColumnType.DateTime: w.Byte(0x6F); w.Byte(8); break;
                 case ColumnType.VarBinary: w.Byte(0xA5); w.UInt16(8000); break;
-                default: w.Byte(0xE7); w.UInt16(8000); w.Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); break;
+                default: w.Byte(0xE7); w.UInt16(8000); w.Bytes(Session.Collation); break;
             }
         }
 
@@ -348,7 +346,7 @@ namespace SqlServerStandIn
                     {
                         DateTime t = value is DateTime ? (DateTime)value : DateTime.Parse(Convert.ToString(value, invariant), invariant);
                         w.Byte(8);
-                        w.Int32((t.Date - SqlEpoch).Days);
+                        w.Int32((t.Date - TdsReader.SqlEpoch).Days);
                         w.Int32((int)Math.Round(t.TimeOfDay.TotalMilliseconds * 0.3));
                         break;
                     }

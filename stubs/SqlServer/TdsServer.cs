@@ -88,7 +88,7 @@ namespace SqlServerStandIn
     {
         private const byte TabularResult = 0x04;
         private const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10;
-        private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+        internal static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
         private readonly TdsServer server;
         private readonly TcpClient client;
