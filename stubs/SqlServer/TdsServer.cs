@@ -268,12 +268,10 @@ namespace SqlServerStandIn
             w.Bytes(oldValue);
         }
 
-        private static int SkipAllHeaders(TdsReader r)
+        /// <summary>Moves past ALL_HEADERS, whose first field is its own length.</summary>
+        private static void SkipAllHeaders(TdsReader r)
         {
-            r.Position = 0;
-            int total = r.Int32();
-            r.Position = total;
-            return total;
+            r.Position = r.Int32();
         }
 
         private byte[] Batch(byte[] message)
