@@ -1,4 +1,5 @@
 using System;
+using Quartz;
 using VehiclesDbUpdateClientApp;
 using Xunit;
 
@@ -13,7 +14,13 @@ namespace VehiclesDbUpdateClientApp.Tests
                 CronExpressionBuilder.weekly(false, true, true, true, true, true, false, new DateTime(2000, 1, 1, 12, 0, 0)));
             Assert.Equal("0 0 8 15 1/2 ? *", CronExpressionBuilder.monthly(15, 2, 8, 0, 0));
             Assert.Equal("5 30 6 */3 * ?", CronExpressionBuilder.daily(3, new DateTime(2000, 1, 1, 6, 30, 5)));
-            Assert.Equal("0 1 14 ? 6 Sunday#1 *", CronExpressionBuilder.yearly(1, (int)DayOfWeek.Sunday, 6, 14, 1, 0));
+
+            // Quartz takes the ordinal weekday forms: the third Friday of each month, the first Sunday of June.
+            var from = new DateTimeOffset(2026, 12, 1, 0, 0, 0, TimeSpan.Zero);
+            var thirdFriday = new CronExpression(CronExpressionBuilder.monthly2(3, (int)DayOfWeek.Friday, 1, 11, 0, 0)) { TimeZone = TimeZoneInfo.Utc };
+            Assert.Equal(new DateTimeOffset(2026, 12, 18, 11, 0, 0, TimeSpan.Zero), thirdFriday.GetNextValidTimeAfter(from));
+            var firstSundayOfJune = new CronExpression(CronExpressionBuilder.yearly(1, (int)DayOfWeek.Sunday, 6, 14, 1, 0)) { TimeZone = TimeZoneInfo.Utc };
+            Assert.Equal(new DateTimeOffset(2027, 6, 6, 14, 1, 0, TimeSpan.Zero), firstSundayOfJune.GetNextValidTimeAfter(from));
         }
 
         [Fact]

@@ -137,9 +137,9 @@ namespace VehiclesDbUpdateClientApp {
         /// 11am.
         /// </example>         
         public static string monthly2(int ordinal, int dayOfWeek, int monthinterval, int hour, int minute, int second) {
-            // The day enum is written by name, e.g. "Friday", not a number or a three-letter code;
-            // ordinal 3 gives "Friday#3".
-            return string.Format("{0} {1} {2} ? 1/{3} {4}#{5} *", second, minute, hour, monthinterval, (DayOfWeek)dayOfWeek, ordinal);
+            // The day is written as a cron day number, where 1 is Sunday; Friday with ordinal 3
+            // gives "6#3".
+            return string.Format("{0} {1} {2} ? 1/{3} {4}#{5} *", second, minute, hour, monthinterval, dayOfWeek + 1, ordinal);
         }
 
         /// <summary>
@@ -155,8 +155,8 @@ namespace VehiclesDbUpdateClientApp {
         /// </example>
         public static string yearly(int ordinal, int dayOfWeek, int month, int hour, int minute, int second) {
             // Month is fixed, not stepped; e.g. first Sunday of June at 14:01:00 gives "0 1 14 ? 6
-            // Sunday#1 *".
-            return string.Format("{0} {1} {2} ? {3} {4}#{5} *", second, minute, hour, month, (DayOfWeek)dayOfWeek, ordinal);
+            // 1#1 *".
+            return string.Format("{0} {1} {2} ? {3} {4}#{5} *", second, minute, hour, month, dayOfWeek + 1, ordinal);
         }
 
         /// <summary>
