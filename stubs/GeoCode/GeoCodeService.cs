@@ -26,6 +26,9 @@ namespace GeoCodeStandIn
         /// <summary>How many requests the service has answered.</summary>
         public int Requests { get; private set; }
 
+        /// <summary>How many of its responses are not closed yet.</summary>
+        public int OpenResponses { get; private set; }
+
         public static GeoCodeService Register()
         {
             var service = new GeoCodeService();
@@ -69,19 +72,27 @@ namespace GeoCodeStandIn
 
             public override WebResponse GetResponse()
             {
-                return new Response(uri, service.Answer(uri));
+                service.OpenResponses++;
+                return new Response(service, uri, service.Answer(uri));
             }
         }
 
         private class Response : WebResponse
         {
+            private readonly GeoCodeService service;
             private readonly Uri uri;
             private readonly byte[] body;
 
-            public Response(Uri uri, string json)
+            public Response(GeoCodeService service, Uri uri, string json)
             {
+                this.service = service;
                 this.uri = uri;
                 body = Encoding.UTF8.GetBytes(json);
+            }
+
+            public override void Close()
+            {
+                service.OpenResponses--;
             }
 
             public override Uri ResponseUri { get { return uri; } }

@@ -18,12 +18,14 @@ namespace VehiclesDbUpdateClientApp.Tests
             Assert.Equal(9.1919, duomo.Longitude);
             Assert.Equal(41.9109, corso.Latitude);
             Assert.Equal(12.4768, corso.Longitude);
+            Assert.Equal(0, Service.OpenResponses);
         }
 
         [Fact]
         public void UnknownOrIncompleteAddressGivesNull()
         {
             Assert.Null(GoogleGeoCode.geocode(new Indirizzo { Via = "Via Inesistente", Numero = "9", CAP = "00000", Localita = "Nessuno" }));
+            Assert.Equal(0, Service.OpenResponses);
 
             int requests = Service.Requests;
             Assert.Null(GoogleGeoCode.geocode(new Indirizzo { Via = "Via del Corso", Numero = "1", Localita = "Roma" }));

@@ -19,22 +19,23 @@ namespace GoogleApis.Maps.Api.GeoCode {
                 // URL per chiamata al webservice GoogleMapsGeocode
                 queryUrl.Append("https://maps.googleapis.com/maps/api/geocode/json?address=");
                 // Spaces become '+' so each field joins the query as plus-separated words; other
-                // characters are appended as they are.
-                queryUrl.Append(indirizzo.Via.Replace(' ', '+'));
+                // characters are escaped, so '&', '#' and '+' stay part of the address.
+                queryUrl.Append(Uri.EscapeDataString(indirizzo.Via).Replace("%20", "+"));
                 queryUrl.Append('+');
-                queryUrl.Append(indirizzo.Numero.Replace(' ', '+'));
+                queryUrl.Append(Uri.EscapeDataString(indirizzo.Numero).Replace("%20", "+"));
                 queryUrl.Append('+');
-                queryUrl.Append(indirizzo.CAP.Replace(' ', '+'));
+                queryUrl.Append(Uri.EscapeDataString(indirizzo.CAP).Replace("%20", "+"));
                 queryUrl.Append('+');
-                queryUrl.Append(indirizzo.Localita.Replace(' ', '+'));
+                queryUrl.Append(Uri.EscapeDataString(indirizzo.Localita).Replace("%20", "+"));
 
                 WebRequest request = WebRequest.Create(new Uri(queryUrl.ToString()));
-                WebResponse response = request.GetResponse();
-                Stream data = response.GetResponseStream();
-                StreamReader reader = new StreamReader(data);
-
-                // json-formatted string from maps api
-                json = reader.ReadToEnd();
+                using (WebResponse response = request.GetResponse())
+                using (Stream data = response.GetResponseStream())
+                using (StreamReader reader = new StreamReader(data))
+                {
+                    // json-formatted string from maps api
+                    json = reader.ReadToEnd();
+                }
 
                 // usa il parser di Microsoft
                 var serializer = new JavaScriptSerializer();
