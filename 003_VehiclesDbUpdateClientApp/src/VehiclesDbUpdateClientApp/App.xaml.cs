@@ -153,7 +153,7 @@ namespace VehiclesDbUpdateClientApp
 
             // manual type id 0, installation inizialized by user.
             // days of week, installation started automatically at preset date time
-            if (scheduleType == "1" || scheduleType == "2") //by interval of days and by day of the week and time
+            if (scheduleType == "1" || scheduleType == "2" || scheduleType == "3") //by interval of days, by day of the week and time and by minute
                 return true;
             return false;
 
@@ -816,7 +816,6 @@ namespace VehiclesDbUpdateClientApp
             if (!Directory.Exists(downloadDir)) // this is only first config time
             {
                 downloadDir = Path.Combine(getCurrentDirectory(), "aggiornamenti");
-                ConfigurationManager.AppSettings["downloadFolder"] = downloadDir;
                 Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 config.AppSettings.Settings["downloadFolder"].Value = downloadDir;
                 config.Save();
@@ -859,27 +858,23 @@ namespace VehiclesDbUpdateClientApp
             bool? result = ow.ShowDialog();
             if (result == true)
             {
-                ConfigurationManager.AppSettings["ftpServer"] = ow.serverFtp;
-                ConfigurationManager.AppSettings["ftpServerFolder"] = ow.serverFtpFolder;
-                ConfigurationManager.AppSettings["ftpServerUserName"] = ow.userName;
-                ConfigurationManager.AppSettings["ftpServerPassword"] = ow.password;
-                ConfigurationManager.AppSettings["downloadFolder"] = ow.downloadFolder;
-                ConfigurationManager.AppSettings["updateFrequency"] = ow.updateFrequency.ToString();
+                Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+
+                // The running settings are read-only, so the values are written into the file.
+                // Each key must already exist in the file, because Settings[key] is indexed directly.
+                config.AppSettings.Settings["ftpServer"].Value = ow.serverFtp;
+                config.AppSettings.Settings["ftpServerFolder"].Value = ow.serverFtpFolder;
+                config.AppSettings.Settings["ftpServerUserName"].Value = ow.userName;
+                config.AppSettings.Settings["ftpServerPassword"].Value = ow.password;
+                config.AppSettings.Settings["downloadFolder"].Value = ow.downloadFolder;
+                config.AppSettings.Settings["updateFrequency"].Value = ow.updateFrequency.ToString();
                 // Hours are converted back to ticks for storage. Example: 0.5 hours ×
                 // 36,000,000,000 = 18,000,000,000 ticks.
-                ConfigurationManager.AppSettings["downloadUpdateFrequency"] = ((long)(ow.DownloadUpdateFrequency * TimeSpan.TicksPerHour)).ToString();
-                ConfigurationManager.AppSettings["BancaDatiPath"] = ow.BancaDatiPath;
+                config.AppSettings.Settings["downloadUpdateFrequency"].Value = ((long)(ow.DownloadUpdateFrequency * TimeSpan.TicksPerHour)).ToString();
+                config.AppSettings.Settings["BancaDatiPath"].Value = ow.BancaDatiPath;
 
                 csb.DataSource = ow.sqlServer;
 
-                Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-
-                // Copies every in-memory setting into the file. Each key must already exist in the
-                // file, because Settings[key] is indexed directly.
-                foreach (String key in ConfigurationManager.AppSettings.AllKeys)
-                {
-                    config.AppSettings.Settings[key].Value = ConfigurationManager.AppSettings[key];
-                }
                 ((ConnectionStringsSection)config.GetSection("connectionStrings")).ConnectionStrings["BancaDati"].ConnectionString = csb.ToString();
                 config.Save();
                 // The sections are refreshed so later ConfigurationManager reads see the saved

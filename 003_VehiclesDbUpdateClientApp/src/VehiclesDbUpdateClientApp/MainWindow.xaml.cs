@@ -47,26 +47,24 @@ namespace VehiclesDbUpdateClientApp {
 
 
       if (optionsWindow.ShowDialog() == true) {
-        //Set the config values
-        System.Configuration.ConfigurationManager.AppSettings["ftpServer"] = optionsWindow.serverFtp;
-        System.Configuration.ConfigurationManager.AppSettings["ftpServerFolder"] = optionsWindow.serverFtpFolder;
-        System.Configuration.ConfigurationManager.AppSettings["ftpServerUserName"] = optionsWindow.userName;
-        System.Configuration.ConfigurationManager.AppSettings["ftpServerPassword"] = optionsWindow.password;
-        System.Configuration.ConfigurationManager.AppSettings["downloadFolder"] = optionsWindow.downloadFolder;
+        // None opens the application's own .exe.config rather than a per-user file.
+        System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
+        //Set the config values: the running settings are read-only, so they are written into the file.
+        // Each key must already exist in the file; keys are updated, never added.
+        config.AppSettings.Settings["ftpServer"].Value = optionsWindow.serverFtp;
+        config.AppSettings.Settings["ftpServerFolder"].Value = optionsWindow.serverFtpFolder;
+        config.AppSettings.Settings["ftpServerUserName"].Value = optionsWindow.userName;
+        config.AppSettings.Settings["ftpServerPassword"].Value = optionsWindow.password;
+        config.AppSettings.Settings["downloadFolder"].Value = optionsWindow.downloadFolder;
 
         // Replacing only DataSource keeps the database name and credentials of the stored string.
         myConnectionString.DataSource = optionsWindow.sqlServer;
-        System.Configuration.ConfigurationManager.ConnectionStrings["BancaDati"].ConnectionString = myConnectionString.ToString();
-
-        // None opens the application's own .exe.config rather than a per-user file.
-        System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
-        // Each key must already exist in the file; keys are updated, never added.
-        foreach (string key in System.Configuration.ConfigurationManager.AppSettings.AllKeys) {
-          config.AppSettings.Settings[key].Value = System.Configuration.ConfigurationManager.AppSettings[key];
-        }
         var cs = (System.Configuration.ConnectionStringsSection)config.GetSection("connectionStrings");
-        cs.ConnectionStrings["BancaDati"].ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["BancaDati"].ConnectionString;
+        cs.ConnectionStrings["BancaDati"].ConnectionString = myConnectionString.ToString();
         config.Save();
+        // Later reads see the saved file.
+        ConfigurationManager.RefreshSection("connectionStrings");
+        ConfigurationManager.RefreshSection("appSettings");
 
       }
     }
