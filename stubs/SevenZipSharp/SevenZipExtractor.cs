@@ -1,5 +1,6 @@
 // Stand-in for the SevenZipSharp library (not served by any package registry here): the members
 // that VehiclesDbUpdateClient calls, reading 7z archives, AES-encrypted ones too, with SharpCompress.
+using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -10,7 +11,7 @@ using SharpCompress.Readers;
 
 namespace SevenZip
 {
-    public class SevenZipExtractor
+    public class SevenZipExtractor : IDisposable
     {
         private readonly SevenZipArchive archive;
 
@@ -47,6 +48,12 @@ namespace SevenZip
                 else
                     entry.WriteToDirectory(directory, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
             }
+        }
+
+        /// <summary>Closes the archive file.</summary>
+        public void Dispose()
+        {
+            archive.Dispose();
         }
     }
 }

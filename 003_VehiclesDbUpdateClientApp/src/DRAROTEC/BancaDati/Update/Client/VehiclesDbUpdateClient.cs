@@ -98,6 +98,7 @@ namespace DRAROTEC.BancaDati.Update.Client
             {
                 if (log != null)
                     log.ReportException(ex, "openBancadatiConnections");
+                throw;
             }
         }
 
@@ -318,6 +319,7 @@ namespace DRAROTEC.BancaDati.Update.Client
         /// </param>
         private void DownloadPartsUpdates(List<VehiclesDbUpdate> Updates)
         {
+            DownloadedPartsUpdates.Clear();
 
             // controllo se conviene scaricare una serie di aggiornamenti, o l'ultimo aggiornamento che è completo
             if (PartsUpdatesTotalSize(Updates) < LastPartsUpdateFullSize(Updates))
@@ -359,19 +361,18 @@ namespace DRAROTEC.BancaDati.Update.Client
             MemoryStream outputMemoryStream = new MemoryStream();
 
             // creo un SevenZipExtractor
-            SevenZipExtractor extractor = new SevenZipExtractor(inputArchiveFile, "ARCHIVE_PASSWORD_PLACEHOLDER");
-
-
-
-            // controllo se ci sono più file nell'archivio
-            if (extractor.ArchiveFileNames.Count() != 1)
+            using (SevenZipExtractor extractor = new SevenZipExtractor(inputArchiveFile, "ARCHIVE_PASSWORD_PLACEHOLDER"))
             {
-                return null;
-            }
+                // controllo se ci sono più file nell'archivio
+                if (extractor.ArchiveFileNames.Count() != 1)
+                {
+                    return null;
+                }
 
-            // Estraggo il singolo file con indice 0, di lunghezza parametrica
-            // Se non metto parametri, estrae l'intero file, qualunque sia la dimensione
-            extractor.ExtractFile(0, outputMemoryStream);
+                // Estraggo il singolo file con indice 0, di lunghezza parametrica
+                // Se non metto parametri, estrae l'intero file, qualunque sia la dimensione
+                extractor.ExtractFile(0, outputMemoryStream);
+            }
 
             // devo riportare il puntatore all'inizio del MemoryStream
             outputMemoryStream.Seek(0, SeekOrigin.Begin);
@@ -664,12 +665,14 @@ namespace DRAROTEC.BancaDati.Update.Client
             }
             catch (SqlException sqlEx)
             {
-                log.ReportMessage(String.Format("{0} IsDatabaseEncyptedVersion() Eccezione SqlException: {1}", DateTime.Now, sqlEx.Message));
+                if (log != null)
+                    log.ReportMessage(String.Format("{0} IsDatabaseEncyptedVersion() Eccezione SqlException: {1}", DateTime.Now, sqlEx.Message));
                 throw new Exception("{0} IsDatabaseEncyptedVersion() Eccezione: non è stato possibile determinare il tipo di bancadati installata. Per ulteriori informazioni vedere file di log.", sqlEx);
             }
             catch (Exception ex)
             {
-                log.ReportMessage(String.Format("{0} IsDatabaseEncyptedVersion() Eccezione Exception: {1}", DateTime.Now, ex.Message));
+                if (log != null)
+                    log.ReportMessage(String.Format("{0} IsDatabaseEncyptedVersion() Eccezione Exception: {1}", DateTime.Now, ex.Message));
                 throw new Exception("{0} IsDatabaseEncyptedVersion() Eccezione: non è stato possibile determinare il tipo di bancadati installata. Per ulteriori informazioni vedere file di log.", ex);
             }
         }
@@ -689,12 +692,14 @@ namespace DRAROTEC.BancaDati.Update.Client
             }
             catch (SqlException sqlEx)
             {
-                log.ReportMessage(String.Format("{0} IsDatabaseEncyptedVersion() Eccezione SqlException: {1}", DateTime.Now, sqlEx.Message));
+                if (log != null)
+                    log.ReportMessage(String.Format("{0} IsDatabaseEncyptedVersion() Eccezione SqlException: {1}", DateTime.Now, sqlEx.Message));
                 throw new Exception("{0} KeyBancadatiExists() Eccezione: non è stato possibile determinare l'esistenza della chiave simmetrica key_bancadati. Per ulteriori informazioni vedere file di log.", sqlEx);
             }
             catch (Exception ex)
             {
-                log.ReportMessage(String.Format("{0} IsDatabaseEncyptedVersion() Eccezione Exception: {1}", DateTime.Now, ex.Message));
+                if (log != null)
+                    log.ReportMessage(String.Format("{0} IsDatabaseEncyptedVersion() Eccezione Exception: {1}", DateTime.Now, ex.Message));
                 throw new Exception("{0} KeyBancadatiExists() Eccezione: non è stato possibile determinare l'esistenza della chiave simmetrica key_bancadati. Per ulteriori informazioni vedere file di log.", ex);
             }
         }
@@ -1536,6 +1541,10 @@ namespace DRAROTEC.BancaDati.Update.Client
             {
                 log.ReportException(ex, "ExistDatabaseUpdates");
             }
+            finally
+            {
+                closeBancadatiConnections();
+            }
             return false;
         }
 
@@ -1580,6 +1589,10 @@ namespace DRAROTEC.BancaDati.Update.Client
             {
                 if (log != null)
                     log.ReportException(ex, "ExistDatabaseUpdates");
+            }
+            finally
+            {
+                closeBancadatiConnections();
             }
             return false;
         }
