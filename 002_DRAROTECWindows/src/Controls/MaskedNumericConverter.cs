@@ -38,16 +38,18 @@ namespace DRAROTEC.Windows.Controls
                 };
 
                    // Only the group separator is removed, so "1,234.50" parses to 1234.5 for a
-                   // double target, while for an integral target the decimals make the parse fail
-                   // and give null.
+                   // double target, and "1,234.00" to 1234 for an integral one. The result has the
+                   // target's own type (the underlying one of a nullable).
+                   Type type = Nullable.GetUnderlyingType(targetType) ?? targetType;
                    string sString2Convert = value.ToString().Replace(NumberFormatInfo.CurrentInfo.NumberGroupSeparator, string.Empty);
                    if (intTypesToGetInt.Contains(targetType.UnderlyingSystemType))
                    {
-                       // Integral targets are parsed as Int32; overflow or bad text gives null.
-                       try { return int.Parse(sString2Convert); }
+                       // Integral targets are parsed as Int32, zero decimals allowed; overflow, a
+                       // fraction or bad text gives null.
+                       try { return System.Convert.ChangeType(int.Parse(sString2Convert, NumberStyles.Number), type); }
                        catch { return null; }
                    }
-                   try { return double.Parse(sString2Convert); }
+                   try { return System.Convert.ChangeType(double.Parse(sString2Convert), type); }
                    catch { return null; }
                }
                return value; // Just return as is..

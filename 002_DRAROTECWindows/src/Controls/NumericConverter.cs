@@ -32,7 +32,8 @@ namespace DRAROTEC.Windows.Controls
                 typeof(UInt16), typeof(UInt32), typeof(UInt64) 
             };
             // Integral targets, including Int64 and UInt64, are parsed as Int32, so values outside
-            // the Int32 range fail and give null; Decimal and Single targets get a double.
+            // the Int32 range fail and give null; the result has the target's own type (the
+            // underlying one of a nullable).
             if (intTypes.Contains(targetType.UnderlyingSystemType))
             {
                 HashSet<System.Type> intTypesToGetInt = new HashSet<Type>() { 
@@ -44,15 +45,16 @@ namespace DRAROTEC.Windows.Controls
                 // The group separator comes from the current thread culture, not the culture
                 // argument, e.g. "1,234" gives 1234 under en-US.
                 string sString2Convert = value.ToString().Replace(NumberFormatInfo.CurrentInfo.NumberGroupSeparator, string.Empty);
+                Type type = Nullable.GetUnderlyingType(targetType) ?? targetType;
                 try 
                 {
                     if (intTypesToGetInt.Contains(targetType.UnderlyingSystemType))
                     {
-                        return int.Parse(sString2Convert); 
+                        return System.Convert.ChangeType(int.Parse(sString2Convert), type); 
                     }
                     else
                     {
-                        return double.Parse(sString2Convert); 
+                        return System.Convert.ChangeType(double.Parse(sString2Convert), type); 
                     }
                 } 
                 catch { return null; } 

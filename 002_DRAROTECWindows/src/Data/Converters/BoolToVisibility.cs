@@ -112,8 +112,8 @@ namespace DRAROTEC.Windows.Data.Converters
             }
 
 
-            // A value that is neither bool nor UnsetValue makes the foreach cast throw, which
-            // gives the hidden state.
+            // A value that is neither bool nor UnsetValue, null too, makes the foreach cast throw,
+            // which gives the hidden state.
             try
             {
                 int nCont = 0;
@@ -248,6 +248,10 @@ namespace DRAROTEC.Windows.Data.Converters
                 }
             }
             catch (InvalidCastException)
+            {
+                retulVisibility = retulVisibilityWhenNegate;
+            }
+            catch (NullReferenceException)
             {
                 retulVisibility = retulVisibilityWhenNegate;
             }

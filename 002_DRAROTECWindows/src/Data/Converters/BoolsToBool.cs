@@ -124,9 +124,9 @@ namespace DRAROTEC.Windows.Data.Converters
 
             if (vConvertType == ConvertTypes.CONVERTBACK_2ND_VAL_ONLY_IF_TRUE) {
                 if (vReturnVal == false) {
-                    // Null for the second binding leaves it unset when the flag is false, so only
+                    // DoNothing leaves the second binding unchanged when the flag is false, so only
                     // true is pushed back.
-                    vReturn[1] = null;
+                    vReturn[1] = Binding.DoNothing;
                 }
                 else {
                     vReturn[1] = vReturnVal;

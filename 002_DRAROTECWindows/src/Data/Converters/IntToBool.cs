@@ -25,7 +25,7 @@ namespace DRAROTEC.Windows.Data.Converters
 
             // With no usable parameter, -1 is the value that maps to false, so 0 then gives true.
             int nIntPar = -1;
-            if (parameter != null) int.TryParse(parameter.ToString(), out nIntPar);
+            if (parameter != null && !int.TryParse(parameter.ToString(), out nIntPar)) nIntPar = -1;
 
             return GetBool(value, nIntPar);
 

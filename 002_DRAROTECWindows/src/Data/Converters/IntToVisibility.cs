@@ -73,9 +73,9 @@ namespace DRAROTEC.Windows.Data.Converters
                 }
 
                 // The match is against the whole parameter text, so with "ONNULL_HIDDEN" the value
-                // must equal that exact string to be Visible; without ONNULL a null value throws
-                // here.
-                return value.ToString().Equals(parameter.ToString()) ? Visibility.Visible : mVisibilityToReturn;
+                // must equal that exact string to be Visible; without ONNULL a null value gives the
+                // chosen visibility.
+                return value != null && value.ToString().Equals(parameter.ToString()) ? Visibility.Visible : mVisibilityToReturn;
             }
             else
                 return value == null ? Visibility.Hidden : Visibility.Visible;
