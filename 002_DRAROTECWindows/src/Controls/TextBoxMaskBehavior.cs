@@ -131,13 +131,15 @@ namespace DRAROTEC.Windows.Controls
                     DependencyObject d,
                     DependencyPropertyChangedEventArgs e)
         {
-            if (e.OldValue is TextBox)
+            // The handlers of the previous mask are removed first, so they never pile up and an
+            // empty mask leaves none.
+            if (d is TextBox)
             {
-                (e.OldValue as TextBox).PreviewTextInput -= TextBox_PreviewTextInput;
-                (e.OldValue as TextBox).TextChanged -= TextBox_TextChanged;
-                (e.OldValue as TextBox).PreviewKeyDown -= TextBox_PreviewKeyDown;
-                (e.OldValue as TextBox).GotKeyboardFocus -= TextBox_GotKeyboardFocus;
-                DataObject.RemovePastingHandler(e.OldValue as TextBox, new DataObjectPastingEventHandler(TextBoxPastingEventHandler));
+                (d as TextBox).PreviewTextInput -= TextBox_PreviewTextInput;
+                (d as TextBox).TextChanged -= TextBox_TextChanged;
+                (d as TextBox).PreviewKeyDown -= TextBox_PreviewKeyDown;
+                (d as TextBox).GotKeyboardFocus -= TextBox_GotKeyboardFocus;
+                DataObject.RemovePastingHandler(d as TextBox, new DataObjectPastingEventHandler(TextBoxPastingEventHandler));
             }
 
             TextBox _this = d as TextBox;
@@ -655,14 +657,14 @@ namespace DRAROTEC.Windows.Controls
                 {
                     if (vt.Equals(ValueTypes.Integer))
                     {
-                        // The mask is placed inside braces as a composite format item. Assigning
+                        // The mask is the format string of the composite item {0:mask}. Assigning
                         // Text raises TextChanged again with the formatted text.
-                        _this.Text = String.Format("{" + mask + "}", Int32.Parse(txt));
+                        _this.Text = String.Format("{0:" + mask + "}", Int32.Parse(txt));
                         e.Handled = true;
                     }
                     else
                     {
-                        _this.Text = String.Format("{" + mask + "}", Double.Parse(txt));
+                        _this.Text = String.Format("{0:" + mask + "}", Double.Parse(txt));
                         e.Handled = true;
                     }
                 }
@@ -925,8 +927,8 @@ namespace DRAROTEC.Windows.Controls
 
             bool v1 = IsSymbolValid(GetMask(_this), e.Text, GetValueType(_this));
 
-            // Time editing applies only to this exact mask. Other hour-like input falls through
-            // unhandled.
+            // Time editing applies only to this exact mask. A symbol that the value type refuses
+            // is swallowed; other hour-like input falls through unhandled.
             if ((GetMask(_this) == "hh\\:mm") & v1 )
             {
                 String t = _this.Text;
@@ -997,6 +999,8 @@ namespace DRAROTEC.Windows.Controls
 
                 e.Handled = true;
             }
+            else if (!v1)
+                e.Handled = true;
 
         }
 

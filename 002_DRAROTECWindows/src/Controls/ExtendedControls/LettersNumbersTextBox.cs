@@ -155,7 +155,7 @@ namespace DRAROTEC.Windows.Controls.ExtendedControls
             try
             {
                 // The pattern is one starred character class over the whole string: letters,
-                // digits and the extra characters. With AdmittedExtraChars "-" it is
+                // digits and the extra characters, each escaped. With AdmittedExtraChars "-" it is
                 // ^([\p{L}\p{N}\-]*)$, so "a-1" matches and an empty value matches as well.
                 const string STRSTARTEXP = @"^([\p{L}\p{N}";
                 string STREXTRACHAR = "";
@@ -163,7 +163,7 @@ namespace DRAROTEC.Windows.Controls.ExtendedControls
                                         
                 if (AdmittedExtraChars.Length > 0)
                 {
-                    STREXTRACHAR = "\\" + AdmittedExtraChars;
+                    STREXTRACHAR = Regex.Replace(AdmittedExtraChars, @"[^\p{L}\p{N}]", @"\$0");
                 }
 
                 Regex regex = new Regex(STRSTARTEXP + STREXTRACHAR + STRENDEXP, 

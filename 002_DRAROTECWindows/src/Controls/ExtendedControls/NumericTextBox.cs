@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace DRAROTEC.Windows.Controls.ExtendedControls
 {
@@ -130,10 +131,12 @@ namespace DRAROTEC.Windows.Controls.ExtendedControls
                     // Prima dell'OnInitialized - dopo l'onInit mi gestisco da solo
                     // questo switch (vedi impostazione sopra)
                     m_bValidateByRegEx = (RegExToValidate.Length > 0);
+                    m_bDontElabTextChanged = false;
                 }
 
                 // The skip flag is honoured only after initialization. Before that, every change
-                // goes through validation.
+                // goes through validation, and the flag is cleared so that it does not skip the
+                // first edit after initialization.
                 if ((this.IsInitialized) && (m_bDontElabTextChanged))
                 {
                     m_bDontElabTextChanged = false;
@@ -201,6 +204,8 @@ namespace DRAROTEC.Windows.Controls.ExtendedControls
                         m_bDontElabTextChanged = true;
                         Text = Prec;
                         CaretIndex = nCursore;
+                        // The reverted text may have lost the separator just typed.
+                        HasDecimalSign = Prec.IndexOfAny(new[] { ',', '.' }) != -1;
                     }
                     else
                     {
@@ -341,11 +346,12 @@ namespace DRAROTEC.Windows.Controls.ExtendedControls
             {
                 double dblRet = 0;
 
-                // Empty text gives 0.
+                // Empty text gives 0, and so does a lone separator. The control writes ',' as its
+                // decimal separator whatever the culture (a pattern may let '.' through too).
                 if (Text != "")
                 {
-                    string strTest = Text;
-                    dblRet = System.Convert.ToDouble(Text);
+                    string strTest = Text.Replace('.', ',');
+                    double.TryParse(strTest, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "," }, out dblRet);
                 }
 
                 return dblRet;
