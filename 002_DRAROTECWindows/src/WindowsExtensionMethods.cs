@@ -517,7 +517,7 @@ namespace DRAROTEC.Windows
                 bRes = true;
             }
             catch (System.UnauthorizedAccessException exUAE)
-            { bRes = true; sbResMsg.Append(exUAE.Message); }
+            { sbResMsg.Append(exUAE.Message); }
             catch (System.Security.SecurityException secEXC)
             { sbResMsg.Append(secEXC.Message); }
             catch (System.IO.DirectoryNotFoundException dnfEXC)
@@ -551,7 +551,7 @@ namespace DRAROTEC.Windows
                 bRes = true;
             }
             catch (System.UnauthorizedAccessException exUAE)
-            { bRes = true; sbResMsg.Append(exUAE.Message); }
+            { sbResMsg.Append(exUAE.Message); }
             catch (System.Security.SecurityException secEXC)
             { sbResMsg.Append(secEXC.Message); }
             catch (System.IO.DirectoryNotFoundException dnfEXC)

@@ -131,7 +131,7 @@ namespace DRAROTEC.Windows
                         if (DataToInsert is List<object>)
                             lstObjToInsert = DataToInsert as List<object>;
                         else                           
-                            lstObjToInsert = (DataToInsert as IEnumerable<object>).Cast<object>().ToList();
+                            lstObjToInsert = (DataToInsert as IEnumerable).Cast<object>().ToList();
 
                         foreach (var objToInsert in lstObjToInsert)
                         {                            
@@ -189,16 +189,16 @@ namespace DRAROTEC.Windows
                         if (DataToRemove is List<object>)
                             lstObjToInsert = DataToRemove as List<object>;
                         else
-                            lstObjToInsert = (DataToRemove as IEnumerable<object>).Cast<object>().ToList();
+                            lstObjToInsert = (DataToRemove as IEnumerable).Cast<object>().ToList();
 
                         int iEndListSubRemove = -1;
                         while (++iEndListSubRemove < lstObjToInsert.Count)
                         {
                             object objSubItemToRemove = lstObjToInsert[iEndListSubRemove];
                             // Each element is looked up again after earlier removals, so shifted
-                            // indices do not matter. Indices come from the Items view and are
-                            // applied to the source list.
-                            iFoundIndex = itemsControl.Items.IndexOf(objSubItemToRemove);
+                            // indices do not matter. Indices come from the source list itself, not
+                            // from the Items view, which may be sorted or filtered.
+                            iFoundIndex = (sourceCollection as IList).IndexOf(objSubItemToRemove);
                             if (iFoundIndex != -1)
                             {
                                 (sourceCollection as IList).RemoveAt(iFoundIndex);
@@ -207,7 +207,7 @@ namespace DRAROTEC.Windows
                     }
                     else
                     {
-                        iFoundIndex = itemsControl.Items.IndexOf(DataToRemove);
+                        iFoundIndex = (sourceCollection as IList).IndexOf(DataToRemove);
                         if (iFoundIndex != -1)
                         {
                             (sourceCollection as IList).RemoveAt(iFoundIndex);
@@ -221,7 +221,7 @@ namespace DRAROTEC.Windows
                     Type listInterfaceOfSourceCollection = sourceCollectionType.GetInterface("IList`1");
                     if (listInterfaceOfSourceCollection != null)
                     {
-                        iFoundIndex = itemsControl.Items.IndexOf(DataToRemove);
+                        iFoundIndex = (int)listInterfaceOfSourceCollection.GetMethod("IndexOf").Invoke(sourceCollection, new object[] { DataToRemove });
                         if (iFoundIndex != -1)
                         {
                             sourceCollectionType.GetMethod("RemoveAt").Invoke(sourceCollection, new object[] { iFoundIndex });
