@@ -247,11 +247,7 @@ namespace DRAROTEC.Windows.Data.Converters
                     }
                 }
             }
-            catch (InvalidCastException)
-            {
-                retulVisibility = retulVisibilityWhenNegate;
-            }
-            catch (NullReferenceException)
+            catch (Exception ex) when (ex is InvalidCastException || ex is NullReferenceException)
             {
                 retulVisibility = retulVisibilityWhenNegate;
             }
