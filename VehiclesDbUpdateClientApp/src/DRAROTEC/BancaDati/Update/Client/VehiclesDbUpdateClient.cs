@@ -201,17 +201,17 @@ namespace DRAROTEC.BancaDati.Update.Client
             // determino il percorso locale
             string localFolder = ConfigurationManager.AppSettings["downloadFolder"];
             // determino il nome file completo in base al tipo
-            string four;
+            string fileName;
             if (Update.Type == (int)VehiclesDbUpdate.UpdateTypes.PartsUpdate)
             {
-                four = PartsUpdateFileName(Update);
+                fileName = PartsUpdateFileName(Update);
             }
             else
             {
-                four = FullPartsUpdateFileName(Update);
+                fileName = FullPartsUpdateFileName(Update);
             }
             // restituisco il percorso locale composto al percorso appena determinato
-            return Path.Combine(localFolder, four);
+            return Path.Combine(localFolder, fileName);
         }
 
 
@@ -230,17 +230,17 @@ namespace DRAROTEC.BancaDati.Update.Client
             string ftpServerAddress = ConfigurationManager.AppSettings["ftpServer"];
             // determino il percorso del folder
             string folderName = ConfigurationManager.AppSettings["ftpServerFolder"];
-            string four;
+            string fileName;
             // determino il nome file completo in base al tipo
             if (Update.Type == (int)VehiclesDbUpdate.UpdateTypes.PartsUpdate)
             {
-                four = PartsUpdateFileName(Update);
+                fileName = PartsUpdateFileName(Update);
             }
             else
             {
-                four = FullPartsUpdateFileName(Update);
+                fileName = FullPartsUpdateFileName(Update);
             }
-            return new Uri(new Uri(new Uri(ftpServerAddress), folderName), four);
+            return new Uri(new Uri(new Uri(ftpServerAddress), folderName), fileName);
         }
 
 
@@ -303,8 +303,7 @@ namespace DRAROTEC.BancaDati.Update.Client
         /// </returns>
         private int LastPartsUpdateFullSize(List<VehiclesDbUpdate> Updates)
         {
-            VehiclesDbUpdate lastPartsUpdate = null;
-            lastPartsUpdate = Updates.Last();
+            VehiclesDbUpdate lastPartsUpdate = Updates.Last();
             if (lastPartsUpdate == null)
                 return 0;
             return lastPartsUpdate.SizeFull;
@@ -459,7 +458,6 @@ namespace DRAROTEC.BancaDati.Update.Client
                 values.AppendFormat("par_descr = {1}{0}{1}",
                     description.Replace("'", "''"), descriptionType);
             }
-            values.ToString();
 
             if (!String.IsNullOrEmpty(values.ToString()))
             {
@@ -536,7 +534,7 @@ namespace DRAROTEC.BancaDati.Update.Client
         /// <param name="update">
         /// Record contenente i dati dell'aggiornamento parti
         /// </param>
-        private void UltimateUpdate(VehiclesDbUpdate update)
+        private void WriteInstalledPartsUpdate(VehiclesDbUpdate update)
         {
             VehiclesClientDbModel.Aggiornamento install;
             install = new VehiclesClientDbModel.Aggiornamento();
@@ -561,7 +559,7 @@ namespace DRAROTEC.BancaDati.Update.Client
         {
             MemoryStream updateData = ExtractPartsUpdateFile(update);
             UpdateParts(updateData);
-            UltimateUpdate(update);
+            WriteInstalledPartsUpdate(update);
             installedPartsUpdates.Add(update);
         }
 
@@ -940,8 +938,8 @@ namespace DRAROTEC.BancaDati.Update.Client
             // determino il percorso locale
             string localFolder = ConfigurationManager.AppSettings["downloadFolder"];
             // determino il nome file
-            string four = CompressedUpdateFileName(updateNumber);
-            return Path.Combine(localFolder, four);
+            string fileName = CompressedUpdateFileName(updateNumber);
+            return Path.Combine(localFolder, fileName);
         }
 
 
@@ -959,8 +957,8 @@ namespace DRAROTEC.BancaDati.Update.Client
             // determino il percorso locale
             string localFolder = ConfigurationManager.AppSettings["downloadFolder"];
             // determino il nome file
-            string four = CompressedTempDownloadingUpdateFileName(updateNumber);
-            return Path.Combine(localFolder, four);
+            string fileName = CompressedTempDownloadingUpdateFileName(updateNumber);
+            return Path.Combine(localFolder, fileName);
         }
 
 
