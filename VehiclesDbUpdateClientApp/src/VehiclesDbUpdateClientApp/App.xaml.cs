@@ -190,8 +190,8 @@ namespace VehiclesDbUpdateClientApp
         {
             // Each tick starts a new thread so the parts update does not block the dispatcher.
             // There is no busy check, so overlapping ticks can run concurrently.
-            Thread arr = new Thread(DoPartsUpdate);
-            arr.Start();
+            Thread partsUpdateThread = new Thread(DoPartsUpdate);
+            partsUpdateThread.Start();
         }
 
 
@@ -334,7 +334,7 @@ namespace VehiclesDbUpdateClientApp
             Int64 dwuFrq=0;
             try
             {
-                dwuFrq = Int64.Parse(ConfigurationManager.AppSettings["downloadUpdateFrequency"]);;
+                dwuFrq = Int64.Parse(ConfigurationManager.AppSettings["downloadUpdateFrequency"]);
             }
             catch (Exception)
             {
@@ -342,7 +342,7 @@ namespace VehiclesDbUpdateClientApp
             }
             // Zero or an unparsable value falls back to one hour, which is 36,000,000,000 ticks.
             if (dwuFrq == 0)
-                dwuFrq = (TimeSpan.TicksPerHour);  //  1 ora
+                dwuFrq = TimeSpan.TicksPerHour;  //  1 ora
             return dwuFrq;
 
         }
@@ -423,7 +423,7 @@ namespace VehiclesDbUpdateClientApp
             {
                 return DateTime.Parse(registredValues);
             }
-            catch (Exception fottaerr) { }
+            catch (Exception) { }
             return null;
         }
 
@@ -837,11 +837,11 @@ namespace VehiclesDbUpdateClientApp
 
             OptionsWindow ow = new OptionsWindow();
 
-            ow.serverFtp = ConfigurationManager.AppSettings["ftpServer"] as String;
-            ow.serverFtpFolder = ConfigurationManager.AppSettings["ftpServerFolder"] as String;
-            ow.userName = ConfigurationManager.AppSettings["ftpServerUserName"] as String;
-            ow.password = ConfigurationManager.AppSettings["ftpServerPassword"] as String;
-            ow.downloadFolder = ConfigurationManager.AppSettings["downloadFolder"] as String;
+            ow.serverFtp = ConfigurationManager.AppSettings["ftpServer"];
+            ow.serverFtpFolder = ConfigurationManager.AppSettings["ftpServerFolder"];
+            ow.userName = ConfigurationManager.AppSettings["ftpServerUserName"];
+            ow.password = ConfigurationManager.AppSettings["ftpServerPassword"];
+            ow.downloadFolder = ConfigurationManager.AppSettings["downloadFolder"];
             ow.updateFrequency = int.Parse(ConfigurationManager.AppSettings["updateFrequency"]);
             // Ticks are shown to the user as hours. Example: 36,000,000,000 / 36,000,000,000 = 1
             // hour.
@@ -852,7 +852,7 @@ namespace VehiclesDbUpdateClientApp
             decimal prevDUp = ow.DownloadUpdateFrequency;
             SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["BancaDati"].ConnectionString);
             ow.sqlServer = csb.DataSource;
-            ow.BancaDatiPath = ConfigurationManager.AppSettings["BancaDatiPath"] as String;
+            ow.BancaDatiPath = ConfigurationManager.AppSettings["BancaDatiPath"];
 
 
             bool? result = ow.ShowDialog();
@@ -906,7 +906,7 @@ namespace VehiclesDbUpdateClientApp
             // check if configuration version belong to the new version.
             if (settings["downloadUpdateFrequency"] == null)
             { //assume the config do not exist
-                settings.Add("downloadUpdateFrequency", @"36000000000"); //1 hour in ticks
+                settings.Add("downloadUpdateFrequency", TimeSpan.TicksPerHour.ToString()); //1 hour in ticks
                 settings.Add("updateInstallationCronExpression", "");
                 settings.Add("updateInstallationScheduleType", @"0");
                 settings.Add("updateInstallationNextRun", "06/11/2017 18:00:00");
