@@ -69,27 +69,26 @@ namespace DRAROTEC.Windows
             {
                 string strRes = (Window.GetWindow(node) == null) ? " non ha " : "ha ";
                 Trace.WriteLine(node.GetType().Name + strRes + "window.");
-                DependencyObject depOBJ = node;
-                depOBJ = LogicalTreeHelper.GetParent(node);
+                DependencyObject logicalParent = LogicalTreeHelper.GetParent(node);
                 // With no logical parent, the walk follows the visual parent instead, so elements
                 // inside templates still climb towards the window.
-                if (depOBJ == null)
+                if (logicalParent == null)
                 {
-                    DependencyObject depobj = VisualTreeHelper.GetParent(node);
-                    if (depobj != null)
+                    DependencyObject visualParent = VisualTreeHelper.GetParent(node);
+                    if (visualParent != null)
                     {
-                        node = depobj;
-                        Trace.WriteLine(node.GetType().Name + " ha visual Parent" + depobj.GetType().Name);
+                        node = visualParent;
+                        Trace.WriteLine(node.GetType().Name + " ha visual Parent" + visualParent.GetType().Name);
                     }
                     else
                     {
-                        // depOBJ is null on this branch, so the walk ends here.
-                        node = depOBJ;
+                        // logicalParent is null on this branch, so the walk ends here.
+                        node = logicalParent;
                     }
                 }
                 else
                 {
-                    node = depOBJ;
+                    node = logicalParent;
                 }
             }
         }

@@ -70,7 +70,7 @@ namespace DRAROTEC.Windows
             openFileDlg.FilterIndex = iFilterIndex;
             openFileDlg.CheckFileExists = bCheckFileExists;
             openFileDlg.CheckPathExists = bCheckPathExists;
-            bRes = openFileDlg.ShowDialog(ParentWnd) == true ? true : false;
+            bRes = openFileDlg.ShowDialog(ParentWnd) == true;
             return bRes == true ? openFileDlg.FileNames : new String[0];
         }
 
@@ -185,16 +185,16 @@ namespace DRAROTEC.Windows
                     Type listInterfaceOfDataType = dataToRemoveType.GetInterface("IList`1");
                     if (listInterfaceOfDataType != null)
                     {
-                        List<object> lstObjToInsert;
+                        List<object> lstObjToRemove;
                         if (DataToRemove is List<object>)
-                            lstObjToInsert = DataToRemove as List<object>;
+                            lstObjToRemove = DataToRemove as List<object>;
                         else
-                            lstObjToInsert = (DataToRemove as IEnumerable).Cast<object>().ToList();
+                            lstObjToRemove = (DataToRemove as IEnumerable).Cast<object>().ToList();
 
                         int iEndListSubRemove = -1;
-                        while (++iEndListSubRemove < lstObjToInsert.Count)
+                        while (++iEndListSubRemove < lstObjToRemove.Count)
                         {
-                            object objSubItemToRemove = lstObjToInsert[iEndListSubRemove];
+                            object objSubItemToRemove = lstObjToRemove[iEndListSubRemove];
                             // Each element is looked up again after earlier removals, so shifted
                             // indices do not matter. Indices come from the source list itself, not
                             // from the Items view, which may be sorted or filtered.

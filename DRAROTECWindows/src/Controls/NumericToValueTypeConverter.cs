@@ -25,7 +25,7 @@ namespace DRAROTEC.Windows.Controls
             };
             // GetType on a boxed nullable gives the underlying type, so the Nullable entries in
             // these sets never match.
-            if (NumericTypes.Contains((System.Type)value.GetType()))
+            if (NumericTypes.Contains(value.GetType()))
             {
                 HashSet<System.Type> intTypesToGetInt = new HashSet<Type>() { 
                     typeof(Byte), typeof(Int16), typeof(Int32), typeof(Nullable<Int32>),  
@@ -33,7 +33,7 @@ namespace DRAROTEC.Windows.Controls
                     typeof(UInt16), typeof(UInt32), typeof(UInt64) 
                 };
 
-                if (intTypesToGetInt.Contains((System.Type)value.GetType()))
+                if (intTypesToGetInt.Contains(value.GetType()))
                 {
                     return ValueTypes.Integer;
                 }

@@ -248,12 +248,12 @@ namespace DRAROTEC.Windows.Controls.ExtendedControls
                 if (m_sCurrValue.Length == 0)
                     return "*";
 
-                foreach (char pp in m_sCurrValue.ToCharArray())
+                foreach (char ch in m_sCurrValue.ToCharArray())
                 {
                     if (AcceptsDecimalValue)
                     {
                         // Inserisco il carattere decimale "," a prescindere
-                        if ((pp == '.') || (pp == ','))
+                        if ((ch == '.') || (ch == ','))
                         {
                             if (!HasDecimalSign)
                             {
@@ -264,8 +264,8 @@ namespace DRAROTEC.Windows.Controls.ExtendedControls
                     }
 
                     // Controllo con la regular expressions
-                    if (IsValidInputValue(pp.ToString()))
-                        strSolValido += pp.ToString();
+                    if (IsValidInputValue(ch.ToString()))
+                        strSolValido += ch.ToString();
                 }
 
                 // The filtered result becomes the previous value that later edits are compared

@@ -22,8 +22,8 @@ namespace DRAROTEC.Windows.Data.Converters
         {
             // A non-bool value, including null, always gives Collapsed, whatever the parameter
             // says.
-            Visibility retulVisibility = Visibility.Collapsed;
-            Visibility retulVisibilityWhenNegate = Visibility.Collapsed;
+            Visibility resultVisibility = Visibility.Collapsed;
+            Visibility resultVisibilityWhenNegate = Visibility.Collapsed;
             bool bBool = false;
             bool bValInvertido = false;
 
@@ -42,7 +42,7 @@ namespace DRAROTEC.Windows.Data.Converters
                     else if (i == 1)
                     {
                         // Any second part other than HIDDEN keeps Collapsed.
-                        if (parameters.ElementAt(i).ToUpper() == "HIDDEN") retulVisibilityWhenNegate = Visibility.Hidden;
+                        if (parameters.ElementAt(i).ToUpper() == "HIDDEN") resultVisibilityWhenNegate = Visibility.Hidden;
                     }
 
 	        }
@@ -50,10 +50,10 @@ namespace DRAROTEC.Windows.Data.Converters
             if (value is bool)
             {
                 bool.TryParse(value.ToString(), out bBool);
-                if (bBool == true)retulVisibility = bValInvertido ? retulVisibilityWhenNegate : Visibility.Visible;
-                else  retulVisibility = bValInvertido ?  Visibility.Visible : retulVisibilityWhenNegate;
+                if (bBool == true)resultVisibility = bValInvertido ? resultVisibilityWhenNegate : Visibility.Visible;
+                else  resultVisibility = bValInvertido ?  Visibility.Visible : resultVisibilityWhenNegate;
             }
-            return retulVisibility;
+            return resultVisibility;
         }
 
         public override object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -89,8 +89,8 @@ namespace DRAROTEC.Windows.Data.Converters
         public override object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 
         {
-            Visibility retulVisibility = Visibility.Visible;
-            Visibility retulVisibilityWhenNegate = Visibility.Collapsed;
+            Visibility resultVisibility = Visibility.Visible;
+            Visibility resultVisibilityWhenNegate = Visibility.Collapsed;
             ConvertTypes convertType = ConvertTypes.PERFORM_LOGICAL_AND;
 
             string sPar = parameter as string ?? "";
@@ -106,7 +106,7 @@ namespace DRAROTEC.Windows.Data.Converters
                     }
                     else if (i == 1)
                     {
-                        if (parameters.ElementAt(i).ToUpper() == "HIDDEN") retulVisibilityWhenNegate = Visibility.Hidden;
+                        if (parameters.ElementAt(i).ToUpper() == "HIDDEN") resultVisibilityWhenNegate = Visibility.Hidden;
                     }
 
             }
@@ -138,7 +138,7 @@ namespace DRAROTEC.Windows.Data.Converters
                     {
                         if (vB == true)
                         {
-                            retulVisibility = retulVisibilityWhenNegate; break;
+                            resultVisibility = resultVisibilityWhenNegate; break;
                         }
                     }
                     else if (convertType == ConvertTypes.PERFORM_LOGICAL_OR)
@@ -147,11 +147,11 @@ namespace DRAROTEC.Windows.Data.Converters
                         // state.
                         if (vB == false)
                         {
-                            retulVisibility = retulVisibilityWhenNegate;
+                            resultVisibility = resultVisibilityWhenNegate;
                         }
                         else
                         {
-                            retulVisibility = Visibility.Visible;
+                            resultVisibility = Visibility.Visible;
                             break;
                         }
                     }
@@ -163,16 +163,16 @@ namespace DRAROTEC.Windows.Data.Converters
                         {
                             if (vB == true)
                             {
-                                retulVisibility = retulVisibilityWhenNegate; break;
+                                resultVisibility = resultVisibilityWhenNegate; break;
                             }
                             else
                             {
-                                retulVisibility = Visibility.Visible;
+                                resultVisibility = Visibility.Visible;
                             }
                         }
                         else if (vB == false)
                         {
-                            retulVisibility = retulVisibilityWhenNegate; break;
+                            resultVisibility = resultVisibilityWhenNegate; break;
                         }
                     }
                     else if (convertType == ConvertTypes.PERFORM_LOGICAL_OR_After1stCond)
@@ -181,17 +181,17 @@ namespace DRAROTEC.Windows.Data.Converters
                         {
                             if (vB == false)
                             {
-                                retulVisibility = retulVisibilityWhenNegate;
+                                resultVisibility = resultVisibilityWhenNegate;
                             }
                             else
                             {
-                                retulVisibility = Visibility.Visible;
+                                resultVisibility = Visibility.Visible;
                                 break;
                             }
                         }
                         else if (vB == false)
                         {
-                            retulVisibility = retulVisibilityWhenNegate; break;
+                            resultVisibility = resultVisibilityWhenNegate; break;
                         }
                     }
                     else if (convertType == ConvertTypes.PERFORM_LOGICAL_ORNOT_After1stCond)
@@ -200,17 +200,17 @@ namespace DRAROTEC.Windows.Data.Converters
                         {
                             if (vB == true)
                             {
-                                retulVisibility = retulVisibilityWhenNegate;
+                                resultVisibility = resultVisibilityWhenNegate;
                             }
                             else
                             {
-                                retulVisibility = Visibility.Visible;
+                                resultVisibility = Visibility.Visible;
                                 break;
                             }
                         }
                         else if (vB == false)
                         {
-                            retulVisibility = retulVisibilityWhenNegate; break;
+                            resultVisibility = resultVisibilityWhenNegate; break;
                         }
                     }
                     else if (convertType == ConvertTypes.PERFORM_LOGICAL_ORNOT)
@@ -228,12 +228,12 @@ namespace DRAROTEC.Windows.Data.Converters
                         {
                             if (vB == false)
                             {
-                                retulVisibility = Visibility.Visible;
+                                resultVisibility = Visibility.Visible;
                                 break;
                             }
                              else
                             {
-                                retulVisibility = retulVisibilityWhenNegate;
+                                resultVisibility = resultVisibilityWhenNegate;
                             }
                        }
                     }
@@ -242,16 +242,16 @@ namespace DRAROTEC.Windows.Data.Converters
                         // AND, the default: the first false input hides.
                         if (vB == false)
                         {
-                            retulVisibility = retulVisibilityWhenNegate; break;
+                            resultVisibility = resultVisibilityWhenNegate; break;
                         }
                     }
                 }
             }
             catch (Exception ex) when (ex is InvalidCastException || ex is NullReferenceException)
             {
-                retulVisibility = retulVisibilityWhenNegate;
+                resultVisibility = resultVisibilityWhenNegate;
             }
-            return retulVisibility;
+            return resultVisibility;
         }
 
         public override object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
