@@ -123,7 +123,6 @@ namespace VehiclesDbUpdateClientApp
             scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
             scheduler.Start();
 
-            String scheduleType = ConfigurationManager.AppSettings["updateInstallationScheduleType"];
             DateTime? nextrun = TryParseDateTime(ConfigurationManager.AppSettings["updateInstallationNextRun"]);
             // A schedule is active and its stored next run is already past, so at least one
             // installation was missed while the program was not running.
@@ -640,12 +639,12 @@ namespace VehiclesDbUpdateClientApp
                         M = startTime.Value.Minute;
                         s = startTime.Value.Second;
                     }
-                    String commaSepDaysOfWeek = DaysOfWeekForCronExpressions(ConfigurationManager.AppSettings["updateInstallationOnDaysOfTheWeek"]);
+                    String commaSepDaysOfWeek = DaysOfWeekForCronExpressions(daysOfweek);
                     // Quartz cron fields are seconds, minutes, hours, day of month, month, day of
                     // week and year. The "?" in day of month is needed because day of week is set.
                     // Seconds are always 0, so s is not used. Example: days "1,3" at 09:00 gives
                     // "0 0 9 ? * 2,4 *", which fires Monday and Wednesday at 09:00:00.
-                    triggerBuilder.WithCronSchedule(String.Format("0 {0} {1} ? * {2} *", M, H, DaysOfWeekForCronExpressions(daysOfweek)));
+                    triggerBuilder.WithCronSchedule(String.Format("0 {0} {1} ? * {2} *", M, H, commaSepDaysOfWeek));
 
                 }
                 else

@@ -1012,7 +1012,7 @@ namespace DRAROTEC.BancaDati.Update.Client
         {
             // ftpFileAddress An instance of System.Uri containing the URI to the file or resource for which file size is returned.
             // If the URI does not begin with ftp:// then an exception will be thrown
-            FtpWebRequest request = (FtpWebRequest)HttpWebRequest.Create(ftpFileAddress);
+            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(ftpFileAddress);
             request.Proxy = null;  
             request.Credentials = new NetworkCredential("anonymous", "cliente@updates.example");
             request.Method = WebRequestMethods.Ftp.GetFileSize;
